@@ -16,12 +16,13 @@ UPLOAD = ('<title>Taltevan Health Claims File Upload</title>%s<form action="/upl
 
 class Portal(BaseHTTPRequestHandler):
     def send(self, page, note="", location=None, cookie=None):
+        body = (page % note).encode()
         self.send_response(303 if location else 200)
         location and self.send_header("Location", location)
         cookie and self.send_header("Set-Cookie", "session=%s; Path=/" % cookie)
-        self.send_header("Content-Length", str(len(page % note)))
+        self.send_header("Content-Length", str(len(body)))
         self.end_headers()
-        self.wfile.write((page % note).encode())
+        self.wfile.write(body)
 
     def session(self):
         token = re.search(r"session=(\w+)", self.headers.get("Cookie", ""))
