@@ -64,7 +64,7 @@ namespace WebEcs
             WaitForPage(bWait);
         }
 
-        public void ClickButtonById1(string sId, bool bWait)
+        public void ClickButtonById(string sId, bool bWait)
         {
             foreach (IHTMLElement element in Document().getElementsByTagName("input"))
             {

@@ -248,7 +248,7 @@ namespace WebEcs
                     Thread.Sleep(1000);
                     //click upload button
                     WriteCaptureFile("Clicking UPLOAD button" + webScript.sUploadFileButtonId + "' to upload file", 0);
-                    ieDriver.ClickButtonById1(webScript.sUploadFileButtonId, true);
+                    ieDriver.ClickButtonById(webScript.sUploadFileButtonId, true);
                     
                     // Fixed wait for the portal to answer the upload; only a page showing
                     // sUploadSuccessMessage counts as success, and only then is the local file
