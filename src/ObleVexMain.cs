@@ -184,11 +184,11 @@ namespace WebEcs
                 ieDriver.NavigateToUrl(webScript.sUploadPageUrl, true);
                 Thread.Sleep(1000);
                 
-                string page = ieDriver.GetLocationName();
-                WriteCaptureFile("Page navigated to " + page, 0);
+                string sTitleUpload = ieDriver.GetLocationName();
+                WriteCaptureFile("Page navigated to " + sTitleUpload, 0);
                 
                 // Upload runs only when the exact upload page title is shown.
-                if (page.Equals(webScript.sUploadPageTitle))
+                if (sTitleUpload.Equals(webScript.sUploadPageTitle))
                 {
                     WriteActivityFile("Successfully loaded Claims File Upload page " + webScript.sUploadPageTitle);
                     WriteCaptureFile("Successfully loaded Claims File Upload page " +
@@ -241,8 +241,8 @@ namespace WebEcs
                     ieDriver.SetEditBoxValueById(webScript.sUploadFileEditBoxId, filename);
                     
                     Thread.Sleep(1000);
-                    // Waits up to 30 for the file dialog automation to finish before the upload
-                    // button is pressed.
+                    // Waits up to 30 seconds for the file dialog automation to finish before the
+                    // upload button is pressed.
                     autoUploadFile.WaitForFileUpload(30);
                     
                     Thread.Sleep(1000);
@@ -291,11 +291,10 @@ namespace WebEcs
             {
                 WriteActivityFile("Logging out from Taltevan website");
                 
-                string url = webScript.sUrl;
-                WriteCaptureFile("Navigating to URL '" + url + "' to logout", 0);
+                WriteCaptureFile("Navigating to URL '" + webScript.sUrl + "' to logout", 0);
                 // Logout is done by navigating back to the start URL rather than clicking a
                 // control.
-                ieDriver.NavigateToUrl(url);
+                ieDriver.NavigateToUrl(webScript.sUrl);
                 Thread.Sleep(1000);
                 
                 return true;
